@@ -232,7 +232,7 @@ namespace BriteNia.PronunciationEditor
 		static string _tempDirectory = Path.GetFullPath(@"Z:\VoiceRelay\temp");
 		
 		
-		string _queryOutputFile = Path.GetFullPath(@"Z:\VoiceRelay\temp\queryOutput.wav");
+		string _queryOutputFile = Path.Combine(_tempDirectory, "queryOutput.wav");
 
 		private void Automated_Speech(string text)
 		{

@@ -1,8 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Media;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
+using BriteNia.BabTTSNet;
 using BriteNia.PronunciationEditor;
 using Xunit;
 
@@ -56,6 +59,148 @@ namespace WelleMex.Tests
             }
         }
 
+        [Fact]
+        public void PlayRendersTheTextAndLoadsIt_HashTextIsPronounced()
+        {
+            WithWindow(w =>
+            {
+                byte[] letters = Play(w, "helo");
+                Assert.True(Field<SoundPlayer>(w, "player").IsLoadCompleted);
+                Assert.True(letters.Length > 44);
+                Assert.Equal(letters, Play(w, "#h e l o"));
+            });
+        }
+
+        [Fact]
+        public void EmptyTextRendersNothing()
+        {
+            WithWindow(w =>
+            {
+                Play(w, "before");
+                Get<TextBox>(w, "speechtext").Text = "";
+                Get<Button>(w, "button1").PerformClick();
+                Assert.False(File.Exists(Field<string>(w, "tempPlayFile")));
+            });
+        }
+
+        [Fact]
+        public void StopKeepsThePlayFile()
+        {
+            WithWindow(w =>
+            {
+                byte[] played = Play(w, "stop here");
+                Get<Button>(w, "button3").PerformClick();
+                Assert.Equal(played, File.ReadAllBytes(Field<string>(w, "tempPlayFile")));
+            });
+        }
+
+        [Fact]
+        public void SaveWritesTheRenderedTextToTheChosenFile()
+        {
+            WithWindow(w =>
+            {
+                byte[] played = Play(w, "save me");
+                string chosen = Path.Combine(Work, "chosen.wav");
+                // The call that the dialog's OK leads to.
+                Field<PECore>(w, "m_core").SaveToFile(Get<TextBox>(w, "speechtext").Text, chosen);
+                Assert.Equal(played, File.ReadAllBytes(chosen));
+            });
+        }
+
+        [Fact]
+        public void ChoosingAVoiceOpensItAndStoresItAsDefault()
+        {
+            WithWindow(w =>
+            {
+                byte[] will = Play(w, "voice");
+                Get<ComboBox>(w, "Voices").SelectedItem = "Clara22k_HQ";
+                Assert.NotEqual(will, Play(w, "voice"));
+                Assert.Contains("en-US.DefaultVoice=Clara22k_HQ", File.ReadAllLines(ConfFile));
+                Assert.DoesNotContain("en-US.DefaultVoice=WillFromAfar22k_HQ", File.ReadAllLines(ConfFile));
+            });
+        }
+
+        [Fact]
+        public void DroppedFileReplacesTheText_DraggedTextIsRefused()
+        {
+            WithWindow(w =>
+            {
+                TextBox box = Get<TextBox>(w, "speechtext");
+                string dropped = Path.Combine(Work, "dropped.txt");
+                File.WriteAllText(dropped, "dropped text");
+                box.Text = "typed text";
+                DragEventArgs text = Drag(new DataObject(DataFormats.Text, "dragged"));
+                Raise(box, "OnDragOver", text);
+                Assert.Equal(DragDropEffects.None, text.Effect);
+                DragEventArgs file = Drag(new DataObject(DataFormats.FileDrop, new string[] { dropped }));
+                Raise(box, "OnDragOver", file);
+                Assert.Equal(DragDropEffects.Copy, file.Effect);
+                Raise(box, "OnDragDrop", file);
+                Assert.Equal("dropped text", box.Text);
+            });
+        }
+
+        [Fact]
+        public void RelayFolderSpeaksTtsAndRendersQuery()
+        {
+            WithWindow(w =>
+            {
+                string relay = Field<string>(w, "_tempDirectory");
+                string playFile = Field<string>(w, "tempPlayFile");
+                string tts = Path.Combine(relay, "tts.txt");
+                string queryOutput = Path.Combine(relay, "queryOutput.wav");
+                File.Delete(playFile);
+                File.WriteAllText(Path.Combine(relay, "other.txt"), "ignored");
+                PumpUntil(() => false, 500);
+                Assert.False(File.Exists(playFile));
+
+                File.WriteAllText(tts, "relay");
+                Assert.True(PumpUntil(() => !File.Exists(tts), 10000));
+                byte[] spoken = File.ReadAllBytes(playFile);
+                Assert.True(Field<SoundPlayer>(w, "player").IsLoadCompleted);
+                Assert.Equal(Play(w, "relay"), spoken);
+
+                File.Delete(playFile);
+                File.WriteAllText(Path.Combine(relay, "query.txt"), "query");
+                Assert.True(PumpUntil(() => File.Exists(queryOutput), 10000));
+                PumpUntil(() => false, 300);
+                Assert.False(File.Exists(playFile));
+                Assert.Equal(Play(w, "query"), File.ReadAllBytes(queryOutput));
+            });
+        }
+
+        [Fact]
+        public void ClosingDeletesThePlayFileAndClosesTheEngine()
+        {
+            WithWindow(w =>
+            {
+                Play(w, "close");
+                BabTTS engine = Field<BabTTS>(Field<PECore>(w, "m_core"), "m_tts");
+                w.Close();
+                Assert.False(File.Exists(Field<string>(w, "tempPlayFile")));
+                BABTTSINFO2 info;
+                Assert.Equal(BabTtsError.BabTts_NoVoiceOpen, engine.GetInstanceInfoEx(out info));
+            });
+        }
+
+        [Fact]
+        public void LogDirReceivesTheCoreMessages()
+        {
+            string log = Path.Combine(Work, "logs", "PronunciationEditor.log");
+            PEUtils.AddLineToConfFile(ConfFile, "LogDir", "logs");
+            try
+            {
+                WithWindow(w => w.Close());
+            }
+            finally
+            {
+                PEUtils.AddLineToConfFile(ConfFile, "LogDir", "");
+            }
+            string written = File.ReadAllText(log);
+            Assert.Contains("PECore::PECore: Init application.", written);
+            Assert.Contains("Engine closed successfully", written);
+        }
+
         /// <summary>
         /// Opens the window as Program does, runs the test on it, then closes it and stops its
         /// relay folder watcher, which would otherwise go on calling into the closed window.
@@ -76,6 +221,24 @@ namespace WelleMex.Tests
             }
         }
 
+        static byte[] Play(PEWindow window, string text)
+        {
+            Get<TextBox>(window, "speechtext").Text = text;
+            Get<Button>(window, "button1").PerformClick();
+            return File.ReadAllBytes(Field<string>(window, "tempPlayFile"));
+        }
+
+        static bool PumpUntil(Func<bool> done, int milliseconds)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
+            while (!done() && DateTime.Now < end)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            return done();
+        }
+
         static T Get<T>(PEWindow window, string name) where T : Control
         {
             return (T)window.Controls[name];
@@ -84,6 +247,16 @@ namespace WelleMex.Tests
         static T Field<T>(object owner, string name)
         {
             return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).GetValue(owner);
+        }
+
+        static DragEventArgs Drag(IDataObject data)
+        {
+            return new DragEventArgs(data, 0, 0, 0, DragDropEffects.All, DragDropEffects.None);
+        }
+
+        static void Raise(Control control, string method, DragEventArgs e)
+        {
+            typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { e });
         }
     }
 }
