@@ -21,10 +21,7 @@ namespace BriteNia.Utilities
 
         public void AddTarget(FileLogTarget target)
         {
-            lock (m_targets)
-            {
-                m_targets.Add(target);
-            }
+            m_targets.Add(target);
         }
 
         public void AddLogMessage(string message)
@@ -40,12 +37,9 @@ namespace BriteNia.Utilities
         private void Add(string level, string message)
         {
             string line = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + level + " " + message;
-            lock (m_targets)
+            foreach (FileLogTarget target in m_targets)
             {
-                foreach (FileLogTarget target in m_targets)
-                {
-                    target.Write(line);
-                }
+                target.Write(line);
             }
         }
     }
