@@ -69,6 +69,7 @@ namespace BriteNia.PronunciationEditor
 			// The watcher's Path setter throws if the folder does not exist, so it is created
 			// first. CreateDirectory does nothing if the folder is already there.
 			Directory.CreateDirectory (_tempDirectory);
+			Directory.CreateDirectory (Path.GetDirectoryName (tempPlayFile));
 
 			_watcher = new FileSystemWatcher
 			{
@@ -178,6 +179,7 @@ namespace BriteNia.PronunciationEditor
             	}
  
                 m_core.SaveToFile(speechtext.Text, tempPlayFile);
+                player.SoundLocation = tempPlayFile; // has Load read the file again, not the sound it kept
                 player.Load();
                 player.Play();
             }
@@ -244,6 +246,7 @@ namespace BriteNia.PronunciationEditor
 
 				m_core.SaveToFile(text, tempPlayFile);
 
+				player.SoundLocation = tempPlayFile;
 				player.Load();
 				player.Play();
 

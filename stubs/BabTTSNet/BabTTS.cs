@@ -199,6 +199,10 @@ namespace BriteNia.BabTTSNet
             {
                 return BabTtsError.BabTts_FileError;
             }
+            catch (UnauthorizedAccessException)
+            {
+                return BabTtsError.BabTts_FileError;
+            }
             return BabTtsError.BabTts_NoError;
         }
 

@@ -27,7 +27,8 @@ namespace WelleMex.Tests
             Directory.CreateDirectory(Work);
             Environment.CurrentDirectory = Work;
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Work);
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Work, "data"));
+            // A home without .local, where the play file's folder is not there yet.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Work, ".local", "share"));
         }
 
         [Fact]
@@ -65,8 +66,9 @@ namespace WelleMex.Tests
             WithWindow(w =>
             {
                 byte[] letters = Play(w, "helo");
-                Assert.True(Field<SoundPlayer>(w, "player").IsLoadCompleted);
+                Assert.Equal(letters, Loaded(w));
                 Assert.True(letters.Length > 44);
+                Assert.Equal(Play(w, "a longer text"), Loaded(w));
                 Assert.Equal(letters, Play(w, "#h e l o"));
             });
         }
@@ -149,6 +151,7 @@ namespace WelleMex.Tests
                 string playFile = Field<string>(w, "tempPlayFile");
                 string tts = Path.Combine(relay, "tts.txt");
                 string queryOutput = Path.Combine(relay, "queryOutput.wav");
+                Play(w, "played before");
                 File.Delete(playFile);
                 File.WriteAllText(Path.Combine(relay, "other.txt"), "ignored");
                 PumpUntil(() => false, 500);
@@ -157,7 +160,7 @@ namespace WelleMex.Tests
                 File.WriteAllText(tts, "relay");
                 Assert.True(PumpUntil(() => !File.Exists(tts), 10000));
                 byte[] spoken = File.ReadAllBytes(playFile);
-                Assert.True(Field<SoundPlayer>(w, "player").IsLoadCompleted);
+                Assert.Equal(spoken, Loaded(w));
                 Assert.Equal(Play(w, "relay"), spoken);
 
                 File.Delete(playFile);
@@ -226,6 +229,14 @@ namespace WelleMex.Tests
             Get<TextBox>(window, "speechtext").Text = text;
             Get<Button>(window, "button1").PerformClick();
             return File.ReadAllBytes(Field<string>(window, "tempPlayFile"));
+        }
+
+        /// <summary>
+        /// The sound that the player last loaded, which is what Play sends to the sound device.
+        /// </summary>
+        static byte[] Loaded(PEWindow window)
+        {
+            return Field<MemoryStream>(Field<SoundPlayer>(window, "player"), "mstream").ToArray();
         }
 
         static bool PumpUntil(Func<bool> done, int milliseconds)
