@@ -105,7 +105,7 @@ namespace BriteNia.PronunciationEditor
                 logDir = FileUtils.ReplaceEnvironment(logDir, confDir);
                 logDir = logDir.Replace("%THIS%", m_confFile);
                 logDir = logDir.Replace("%THIS_DIR%", confDir);
-                logDir = logDir.Replace("%PE_DIR%", Path.GetFullPath(Assembly.GetExecutingAssembly().Location));
+                logDir = logDir.Replace("%PE_DIR%", Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location));
                 logDir = logDir.Replace('/', '\\');
             }
             if (logDir != "")
@@ -264,7 +264,7 @@ namespace BriteNia.PronunciationEditor
 
         /// <summary>
         /// In the check-only pass this records every overwrite as a conflict for the user to
-        /// resolve. Dictionary.Add throws if the engine reports the same word twice. In the real
+        /// resolve; a word reported twice keeps its last conflict. In the real
         /// pass it only turns the user's choice into nextaction (KEEPEXISTING gives Ignore,
         /// anything else gives Accept) and always accepts the info event itself.
         /// </summary>
@@ -272,7 +272,7 @@ namespace BriteNia.PronunciationEditor
         {
             if (m_importCtx.checkonly)
             {
-                m_importCtx.conflicts.Add(word, new PEConflict(word, oinfo.existing, oinfo.replace));
+                m_importCtx.conflicts[word] = new PEConflict(word, oinfo.existing, oinfo.replace);
                 return BabTtsDictProcActions.BabTtsDictProcAccept;
             }
             if (m_importCtx.conflicts.ContainsKey(word))
@@ -329,12 +329,13 @@ namespace BriteNia.PronunciationEditor
             }
             if (!found)
             {
+                m_defaultFileName = null;
                 if (dictionaries.Count < 1)
                 {
                     MessageBox.Show("No dictionary loaded for " + m_currentVoice + ", probably invalid dictionaries ?");
                     return new PEError(PEErrorEnum.PE_DICT_NOTLOADED, "");
                 }
-                string dictionaryPath = Path.GetDirectoryName(dictionaries[dictionaries.Count].Info.Filename) + "\\" + language + ".dic";
+                string dictionaryPath = Path.GetDirectoryName(dictionaries[dictionaries.Count - 1].Info.Filename) + "\\" + language + ".dic";
                 m_currentDictionary = m_tts.DictionaryLoad(dictionaryPath);
                 if (PEError.isTtsError(m_currentDictionary.LastError))
                 {
@@ -487,11 +488,16 @@ namespace BriteNia.PronunciationEditor
         }
 
         /// <summary>
-        /// Rebuilds the engine and opens the named voice in the current language, then saves it as
-        /// that language's default voice. m_currentLanguage must already be set by ChangeLanguage.
+        /// Closes and rebuilds the engine, opens the named voice in the current language, then saves
+        /// it as that language's default voice. m_currentLanguage must already be set by ChangeLanguage.
         /// </summary>
         internal PEError SelectVoice(string voiceName)
         {
+            BabTtsError closeError = m_tts.Close();
+            if (PEError.isTtsError(closeError))
+            {
+                return new PEError(PEErrorEnum.PE_BABTTSERROR, closeError.ToString() + "(Close)");
+            }
             PEError initError = InitTTS();
             if (initError.isError())
             {
@@ -503,7 +509,11 @@ namespace BriteNia.PronunciationEditor
                 return new PEError(PEErrorEnum.PE_VOICEOPENERROR, openError.ToString() + "(" + voiceName + ")");
             }
             m_currentVoice = voiceName;
-            LoadDictionaryData(m_currentLanguage.DirectoryName);
+            PEError loadError = LoadDictionaryData(m_currentLanguage.DirectoryName);
+            if (loadError.isError())
+            {
+                return loadError;
+            }
             PEUtils.AddLineToConfFile(m_confFile, m_currentLanguage.IsoCode + ".DefaultVoice", voiceName);
             LoadAllPhonemes();
             return new PEError(PEErrorEnum.PE_NOERROR, "");
@@ -947,9 +957,8 @@ namespace BriteNia.PronunciationEditor
                     BabTtsWordType existingType;
                     if (!PEError.isTtsError(m_currentDictionary.GetWordTrans(word, out existingTranscription, out existingType)) && transcription != existingTranscription)
                     {
-                        // Dictionary.Add throws if the imported dictionary lists the same word
-                        // twice.
-                        conflicts.Add(word, new PEConflict(word, existingTranscription, transcription));
+                        // A word listed twice keeps the conflict of its last listing.
+                        conflicts[word] = new PEConflict(word, existingTranscription, transcription);
                     }
                     entries.Add(new PEEntry(word, transcription, wordType));
                     if (current % 10 == 0)
@@ -1051,7 +1060,7 @@ namespace BriteNia.PronunciationEditor
                             wordType = BabTtsWordType.BabTtsWordDefault;
                             if (!PEError.isTtsError(m_currentDictionary.GetWordTrans(word, out existingTranscription, out wordType)) && transcription != existingTranscription)
                             {
-                                conflicts.Add(word, new PEConflict(word, existingTranscription, transcription));
+                                conflicts[word] = new PEConflict(word, existingTranscription, transcription);
                             }
                             entries.Add(new PEEntry(word, transcription, wordType));
                             if (lineCount % 10 == 0)
@@ -1092,8 +1101,13 @@ namespace BriteNia.PronunciationEditor
             m_importCtx.updateProgressDelegate = updateProgressDelegate;
             m_importCtx.checkonly = false;
             string fileName = m_importCtx.filename;
-            m_currentDictionary.Import(fileName, BabTtsImportFlags.BabTtsImportTxtFormat);
+            BabTtsError importError = m_currentDictionary.Import(fileName, BabTtsImportFlags.BabTtsImportTxtFormat);
             m_importCtx = null;
+            // As in the check pass, a result not below NoError counts as success.
+            if (importError < BabTtsError.BabTts_NoError)
+            {
+                return new PEError(PEErrorEnum.PE_IMPORTINGERROR, importError.ToString());
+            }
             return new PEError(PEErrorEnum.PE_NOERROR, "");
         }
 

@@ -17,8 +17,8 @@ namespace BriteNia.PronunciationEditor
         // stack for the operation that have been undone
         private Stack<PEHistoryItem> m_redoList;
 
-        // set while an operation is being undone, so that the operations
-        // it triggers are not recorded
+        // set while an operation is being undone or redone, so that the
+        // operations it triggers are not recorded
         private bool isUndoing;
 
 
@@ -108,17 +108,21 @@ namespace BriteNia.PronunciationEditor
             {
                 return new PEError(PEErrorEnum.PE_NOERROR, "");
             }
-            // The popped item is not pushed back here. It reaches the undo stack again only if the
-            // redo itself calls AddOperation, and that call also clears whatever is left on the
-            // redo stack.
-            return m_redoList.Pop().Redo();
+            // As in Undo, the flag keeps the redo's own AddOperation from clearing the redo stack,
+            // and the item moves back to the undo stack even when its Redo returned an error.
+            isUndoing = true;
+            PEHistoryItem item = m_redoList.Pop();
+            PEError result = item.Redo();
+            m_undoList.Push(item);
+            isUndoing = false;
+            return result;
         }
 
 
         /// <summary>
         /// Adds a new item at the top of the undo-stack, making it
         /// the item to be undone first when calling <code>undo()</code>.
-        /// Nothing is added while an undo is in progress.
+        /// Nothing is added while an undo or a redo is in progress.
         /// </summary>
         /// <param name="itemToAdd">
         /// The instance of class <code>PEHistoryItem</code> to be added.

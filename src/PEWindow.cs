@@ -160,6 +160,8 @@ namespace BriteNia.PronunciationEditor
 			}
 
             m_core.CloseEngine();
+            _watcher.Dispose();
+            player.Dispose();
         }
 
         /// <summary>

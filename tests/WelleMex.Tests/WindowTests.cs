@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Media;
@@ -115,8 +116,11 @@ namespace WelleMex.Tests
             WithWindow(w =>
             {
                 byte[] will = Play(w, "voice");
+                BabTTS willEngine = Field<BabTTS>(Field<PECore>(w, "m_core"), "m_tts");
                 Get<ComboBox>(w, "Voices").SelectedItem = "Clara22k_HQ";
                 Assert.NotEqual(will, Play(w, "voice"));
+                BABTTSINFO2 info;
+                Assert.Equal(BabTtsError.BabTts_NoVoiceOpen, willEngine.GetInstanceInfoEx(out info));
                 Assert.Contains("en-US.DefaultVoice=Clara22k_HQ", File.ReadAllLines(ConfFile));
                 Assert.DoesNotContain("en-US.DefaultVoice=WillFromAfar22k_HQ", File.ReadAllLines(ConfFile));
             });
@@ -204,9 +208,68 @@ namespace WelleMex.Tests
             Assert.Contains("Engine closed successfully", written);
         }
 
+        [Fact]
+        public void EveryUndoneEditCanBeRedone()
+        {
+            WithWindow(w =>
+            {
+                PECore core = Field<PECore>(w, "m_core");
+                core.UpdateDictionary("again", "#a");
+                core.UpdateDictionary("again", "#a g");
+                core.DeleteWord("again", "#a g");
+                core.Undo();
+                core.Undo();
+                core.Undo();
+                Assert.False(core.GetDictionaryContents().ContainsKey("again"));
+                core.Redo();
+                core.Redo();
+                core.Redo();
+                Assert.False(core.CanRedo());
+                Assert.False(core.GetDictionaryContents().ContainsKey("again"));
+                core.Undo();
+                Assert.Equal("#a g", core.GetDictionaryContents()["again"]);
+            });
+        }
+
+        [Fact]
+        public void ALanguageWithoutADictionaryOfItsOwnIsSavedToANewFile()
+        {
+            WithWindow(w =>
+            {
+                PECore core = Field<PECore>(w, "m_core");
+                string english = Field<string>(core, "m_defaultFileName");
+                core.UpdateDictionary("english", "#e n");
+                core.SaveDictionary();
+                Assert.False(core.ChangeLanguage("Swedish-ivx").isError());
+                core.UpdateDictionary("svenska", "#s v");
+                Assert.False(core.SaveDictionary().isError());
+                Assert.Contains("english\t#e n", File.ReadAllLines(english));
+                Assert.Contains("svenska\t#s v", File.ReadAllLines(Field<BabDictionary>(core, "m_currentDictionary").Info.Filename));
+            });
+        }
+
+        [Fact]
+        public void ATextImportListingAKnownWordTwiceTakesItsLastTranscription()
+        {
+            WithWindow(w =>
+            {
+                PECore core = Field<PECore>(w, "m_core");
+                string file = Path.Combine(Work, "import.txt");
+                File.WriteAllText(file, "twice\t#t w i s\ntwice\t#t w y s\n");
+                core.UpdateDictionary("twice", "#t w a i s");
+                List<PEEntry> entries;
+                Dictionary<string, PEConflict> conflicts;
+                List<string> literals;
+                Assert.False(core.ScanImportTxtDictman8(file, out entries, out conflicts, out literals, (percent, details) => { }).isError());
+                Assert.Equal(2, entries.Count);
+                conflicts["twice"].WhatToDo = PEConflictAction.USEIMPORTED;
+                Assert.False(core.FinishImportDictman8(entries, conflicts, (percent, details) => { }).isError());
+                Assert.Equal("#t w y s", core.GetDictionaryContents()["twice"]);
+            });
+        }
+
         /// <summary>
-        /// Opens the window as Program does, runs the test on it, then closes it and stops its
-        /// relay folder watcher, which would otherwise go on calling into the closed window.
+        /// Opens the window as Program does, runs the test on it, then closes it.
         /// </summary>
         static void WithWindow(Action<PEWindow> test)
         {
@@ -219,7 +282,6 @@ namespace WelleMex.Tests
             }
             finally
             {
-                Field<FileSystemWatcher>(window, "_watcher").Dispose();
                 window.Close();
             }
         }
