@@ -493,10 +493,10 @@ namespace BriteNia.PronunciationEditor
         /// </summary>
         internal PEError SelectVoice(string voiceName)
         {
-            BabTtsError closeError = m_tts.Close();
-            if (PEError.isTtsError(closeError))
+            PEError closeError = CloseEngine();
+            if (closeError.isError())
             {
-                return new PEError(PEErrorEnum.PE_BABTTSERROR, closeError.ToString() + "(Close)");
+                return closeError;
             }
             PEError initError = InitTTS();
             if (initError.isError())
