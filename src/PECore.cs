@@ -135,13 +135,13 @@ namespace BriteNia.PronunciationEditor
                 // rest, the first voice seen for an ISO code decides that language's entry; later
                 // voices with the same code are ignored. Voices with an empty ISO code are
                 // skipped.
-                if (!(info.NlpEngine == "Japanese") && !(info.NlpEngine == "MandarinChinese"))
+                if (info.NlpEngine != "Japanese" && info.NlpEngine != "MandarinChinese")
                 {
                     if (PEError.isTtsError(infoError))
                     {
                         Logging.Instance.AddErrorMessage("PECore: Error trying to get info about voice " + voice + ": " + infoError.ToString());
                     }
-                    else if (!(info.LanguageISOCode == "") && !m_languages.ContainsKey(info.LanguageISOCode))
+                    else if (info.LanguageISOCode != "" && !m_languages.ContainsKey(info.LanguageISOCode))
                     {
                         m_languages.Add(info.LanguageISOCode, new PELanguageEntry(info));
                     }
@@ -352,11 +352,7 @@ namespace BriteNia.PronunciationEditor
             // A check-mode add with an empty word is used as a probe. A Warning result is taken to
             // mean the NLP expects UTF-8 text, and NLPUtf8 reports that.
             BabTtsError checkError = m_currentDictionary.AddWordEx("", "", BabTtsWordType.BabTtsWordCheck);
-            m_bNLPUtf8 = false;
-            if (checkError == BabTtsError.BabTts_Warning)
-            {
-                m_bNLPUtf8 = true;
-            }
+            m_bNLPUtf8 = checkError == BabTtsError.BabTts_Warning;
             return new PEError(PEErrorEnum.PE_NOERROR, "");
         }
 
@@ -584,7 +580,7 @@ namespace BriteNia.PronunciationEditor
             Dictionary<string, string> contents = new Dictionary<string, string>();
             foreach (string word in m_currentDictionary.Entries)
             {
-                BabTtsWordType wordType = BabTtsWordType.BabTtsWordDefault;
+                BabTtsWordType wordType;
                 string transcription;
                 if (!PEError.isTtsError(m_currentDictionary.GetWordTrans(word, out transcription, out wordType)))
                 {
@@ -641,7 +637,7 @@ namespace BriteNia.PronunciationEditor
                 current++;
                 if (current % 10 == 0)
                 {
-                    int percent = (int)((double)current / (double)total * 100d);
+                    int percent = (int)((double)current / total * 100d);
                     updateProgressDelegate(percent, current.ToString() + "/" + total.ToString());
                 }
                 BabTtsError removeError = m_currentDictionary.RemoveWord(word);
@@ -776,12 +772,7 @@ namespace BriteNia.PronunciationEditor
         /// </summary>
         internal bool CheckValidCharacter(char c)
         {
-            bool valid = true;
-            if (m_currentDictionary.AddWordEx(c.ToString(), "", BabTtsWordType.BabTtsWordCheck) == BabTtsError.BabTts_Warning)
-            {
-                valid = false;
-            }
-            return valid;
+            return m_currentDictionary.AddWordEx(c.ToString(), "", BabTtsWordType.BabTtsWordCheck) != BabTtsError.BabTts_Warning;
         }
 
         /// <summary>
@@ -790,16 +781,14 @@ namespace BriteNia.PronunciationEditor
         /// </summary>
         internal int FirstInvalidCharacter(string stringToCheck)
         {
-            int position = -1;
             for (int i = 0; i < stringToCheck.Length; i++)
             {
                 if (!CheckValidCharacter(stringToCheck[i]))
                 {
-                    position = i;
-                    break;
+                    return i;
                 }
             }
-            return position;
+            return -1;
         }
 
         /// <summary>
@@ -811,12 +800,12 @@ namespace BriteNia.PronunciationEditor
         internal int FirstIllegalPosition(string transcriptionToCheck)
         {
             AddDebugMessage("FirstIllegalPosition: Starting. Transcription to check is " + transcriptionToCheck);
-            string[] tokens = transcriptionToCheck.Split(new char[] { ' ' });
+            string[] tokens = transcriptionToCheck.Split(' ');
             AddDebugMessage("FirstIllegalPosition: Iterating through every token");
             foreach (string token in tokens)
             {
                 AddDebugMessage("FirstIllegalPosition: Processing token '" + token + "'");
-                if (!(token == ""))
+                if (token != "")
                 {
                     bool found = false;
                     AddDebugMessage("FirstIllegalPosition: Looking for the token in the phonemes list. Length: " + m_phonemes.Count.ToString());
@@ -963,10 +952,7 @@ namespace BriteNia.PronunciationEditor
                     entries.Add(new PEEntry(word, transcription, wordType));
                     if (current % 10 == 0)
                     {
-                        double percent = (double)current / (double)total;
-                        percent *= 100d;
-                        string progressText = current.ToString() + "/" + total.ToString();
-                        updateProgressDelegate((int)Math.Round(percent), progressText);
+                        updateProgressDelegate((int)Math.Round((double)current / total * 100d), current.ToString() + "/" + total.ToString());
                     }
                 }
             }
@@ -1035,10 +1021,9 @@ namespace BriteNia.PronunciationEditor
                 while ((line = reader.ReadLine()) != null)
                 {
                     lineCount++;
-                    if (!(line.Trim() == ""))
+                    if (line.Trim() != "")
                     {
-                        char[] separators = new char[] { '\t' };
-                        string[] fields = line.Split(separators);
+                        string[] fields = line.Split('\t');
                         if (fields.Length >= 2)
                         {
                             string word = fields[0].Trim();
@@ -1057,7 +1042,6 @@ namespace BriteNia.PronunciationEditor
                                     continue;
                                 }
                             }
-                            wordType = BabTtsWordType.BabTtsWordDefault;
                             if (!PEError.isTtsError(m_currentDictionary.GetWordTrans(word, out existingTranscription, out wordType)) && transcription != existingTranscription)
                             {
                                 conflicts[word] = new PEConflict(word, existingTranscription, transcription);
@@ -1067,9 +1051,7 @@ namespace BriteNia.PronunciationEditor
                             {
                                 // The line count is unknown in advance, so the progress shows 0
                                 // percent with the line number as text.
-                                int percent = 0;
-                                string progressText = lineCount.ToString();
-                                updateProgressDelegate(percent, progressText);
+                                updateProgressDelegate(0, lineCount.ToString());
                             }
                         }
                         else
@@ -1126,7 +1108,7 @@ namespace BriteNia.PronunciationEditor
                 current++;
                 if (current % 10 == 0)
                 {
-                    int percent = (int)((double)current / (double)total * 100d);
+                    int percent = (int)((double)current / total * 100d);
                     updateProgressDelegate(percent, current.ToString() + "/" + total.ToString());
                 }
                 string word = entry.Word;
@@ -1235,7 +1217,6 @@ namespace BriteNia.PronunciationEditor
 
         internal string FindDirectoryLanguageName(string displayedLanguageName)
         {
-            string directoryName = "";
             foreach (PELanguageEntry language in m_languages.Values)
             {
                 if (language.DisplayName == displayedLanguageName)
@@ -1243,7 +1224,7 @@ namespace BriteNia.PronunciationEditor
                     return language.DirectoryName;
                 }
             }
-            return directoryName;
+            return "";
         }
 
         /// <summary>
