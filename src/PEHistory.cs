@@ -79,13 +79,12 @@ namespace BriteNia.PronunciationEditor
                 return new PEError(PEErrorEnum.PE_NOERROR, "");
             }
 
-            PEError result;
             // The flag is raised before item.Undo() runs. Any AddOperation made while that undo
             // calls back into the core then returns without pushing, so the reverse edit is not
             // recorded and does not clear the redo stack.
             isUndoing = true;
             PEHistoryItem item = m_undoList.Pop();
-            result = item.Undo();
+            PEError result = item.Undo();
             // The item moves to the redo stack even when its Undo returned an error.
             m_redoList.Push(item);
             isUndoing = false;

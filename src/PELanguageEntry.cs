@@ -140,9 +140,8 @@ namespace BriteNia.PronunciationEditor
             {
                 // Nothing is inserted between the parts of this path, so LanguagePath must already
                 // end with a directory separator for the file to be found.
-                Bitmap flagImage = new Bitmap(voiceInfo.LanguagePath + 
-                                              voiceInfo.LanguageCode + ".16.png");
-                m_flagImage = flagImage;
+                m_flagImage = new Bitmap(voiceInfo.LanguagePath + 
+                                         voiceInfo.LanguageCode + ".16.png");
             }
             catch (Exception)
             {

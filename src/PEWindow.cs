@@ -135,11 +135,10 @@ namespace BriteNia.PronunciationEditor
 
         void Speechtext_DragDrop(object sender, DragEventArgs e)
         {
-            Object data = e.Data.GetData(DataFormats.FileDrop);
-            var files = (string[])data;
+            string[] files = (string[])e.Data.GetData(DataFormats.FileDrop);
 
             // Only the first dropped file is read, in full, and it replaces the current text.
-            string dropped = File.ReadAllText(String.Format("{0}", files[0]));
+            string dropped = File.ReadAllText(files[0]);
 
             TextBox box = sender as TextBox;
             if (box != null)
