@@ -7,7 +7,7 @@ namespace BriteNia.PronunciationEditor
 {
     static class Program
     {
-        private static Mutex m;
+        private static Mutex mutex;
         
         /// <summary>
         /// Main method for this class, will launch the win32 application
@@ -19,7 +19,7 @@ namespace BriteNia.PronunciationEditor
             bool mutexCreated;
             // The named mutex keeps the program to one instance. A second start finds the name
             // taken, shows a message and returns before any window is created.
-            m = new Mutex(true, "WelleMex.exe", out mutexCreated);
+            mutex = new Mutex(true, "WelleMex.exe", out mutexCreated);
             
             if (!mutexCreated)
             {
@@ -43,7 +43,7 @@ namespace BriteNia.PronunciationEditor
             Application.Run(new PEWindow());
             
             //don't remove!!
-            System.GC.KeepAlive(m);
+            System.GC.KeepAlive(mutex);
         }
         
         /// <summary>

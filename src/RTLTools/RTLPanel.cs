@@ -13,10 +13,10 @@ namespace RTLTools
             get
             {
                 CreateParams CP = base.CreateParams;
-                return Control_RTF(CP, base.RightToLeft);
+                return Control_RTL(CP, base.RightToLeft);
             }
         }
-        private CreateParams Control_RTF(CreateParams CP, RightToLeft rightToLeft)
+        private CreateParams Control_RTL(CreateParams CP, RightToLeft rightToLeft)
         {
             if (rightToLeft == RightToLeft.Yes)
             {
